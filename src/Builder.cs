@@ -75,7 +75,7 @@ static class Builder {
             foreach (string rel in files) {
                 byte[] p = Encoding.UTF8.GetBytes(rel + "\n");
                 sha.TransformBlock(p, 0, p.Length, null, 0);
-                byte[] b = File.ReadAllBytes(Path.Combine(recomp, rel.Replace('/', '\\')));
+                byte[] b = File.ReadAllBytes(Path.Combine(recomp, rel.Replace('/', Path.DirectorySeparatorChar)));
                 sha.TransformBlock(b, 0, b.Length, null, 0);
             }
             sha.TransformFinalBlock(new byte[0], 0, 0);
@@ -396,8 +396,8 @@ static class Builder {
         // Only zig's folder is cleared; the python folder also holds Capstone and must survive.
         if (t.Folder == "zig" && Directory.Exists(dest)) Directory.Delete(dest, true);
         Directory.CreateDirectory(dest);
-        // Trailing backslash stops a sibling such as "zig2" from passing the prefix check.
-        string root = Path.GetFullPath(dest).TrimEnd('\\') + "\\";
+        // Trailing separator stops a sibling such as "zig2" from passing the prefix check.
+        string root = Path.GetFullPath(dest).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         bool wheel = zip.EndsWith(".whl", StringComparison.OrdinalIgnoreCase);
         using (ZipArchive za = ZipFile.OpenRead(zip)) {
             foreach (ZipArchiveEntry e in za.Entries) {
@@ -409,7 +409,7 @@ static class Builder {
                 // Wheel metadata is not needed to import the package.
                 if (wheel && name.Contains(".dist-info/")) continue;
                 if (name == "" || name.EndsWith("/")) continue;
-                string out_ = Path.GetFullPath(Path.Combine(dest, name.Replace('/', '\\')));
+                string out_ = Path.GetFullPath(Path.Combine(dest, name.Replace('/', Path.DirectorySeparatorChar)));
                 if (!out_.StartsWith(root, StringComparison.OrdinalIgnoreCase)) continue; // zip-slip guard
                 Directory.CreateDirectory(Path.GetDirectoryName(out_));
                 e.ExtractToFile(out_, true);

@@ -874,14 +874,14 @@ class Launcher : Form
             foreach (ZipArchiveEntry e in zip.Entries)
                 if (e.FullName.StartsWith(app, StringComparison.Ordinal) && e.Name != "") total++;
 
-            // The trailing backslash stops a sibling such as "Xenowerk.app2\" from passing the
+            // The trailing separator stops a sibling such as "Xenowerk.app2" from passing the
             // prefix test below.
-            string prefix = outDir.TrimEnd('\\') + "\\";
+            string prefix = outDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             foreach (ZipArchiveEntry e in zip.Entries)
             {
                 if (!e.FullName.StartsWith(app, StringComparison.Ordinal) || e.Name == "") continue;
                 // nunca sai de outDir (proteção contra entradas como Payload/App.app/../../algo)
-                string dest = Path.GetFullPath(Path.Combine(outDir, e.FullName.Substring(app.Length).Replace('/', '\\')));
+                string dest = Path.GetFullPath(Path.Combine(outDir, e.FullName.Substring(app.Length).Replace('/', Path.DirectorySeparatorChar)));
                 if (!dest.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) continue;
                 try
                 {
