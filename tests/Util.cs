@@ -4,6 +4,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 // Small helpers shared by the tests: temporary folders, zips, private members, child processes.
 static class Util
 {
