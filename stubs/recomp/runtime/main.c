@@ -5,8 +5,6 @@
 #include <stdio.h>
 #include <string.h>
 
-typedef unsigned (*xw_func)(void);
-extern const xw_func xw_func_table[];
 extern const int xw_func_count;
 extern char **environ;
 
