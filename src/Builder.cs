@@ -142,6 +142,7 @@ static class Builder {
             work, new Dictionary<string, string> { { "PYTHONHASHSEED", "0" }, { "PYTHONDONTWRITEBYTECODE", "1" } },
             l => { lock (log) { log.AppendLine(l); } var m = re.Match(l); if (m.Success) progress(0.30 + 0.15 * double.Parse(m.Groups[1].Value) / Math.Max(1.0, double.Parse(m.Groups[2].Value)), T("Traduzindo o código do jogo para C")); },
             cancelled);
+        if (cancelled()) throw new BuildError(26, T("Cancelado."));
         if (lrc != 0 || !File.Exists(Path.Combine(src, "func_table.c")))
             throw new BuildError(22, T("A tradução do código do jogo falhou (código ") + lrc + ").\n" + Tail(log.ToString(), 6));
         // Checked separately because the lifter can exit 0 and still report failed functions.
@@ -176,6 +177,7 @@ static class Builder {
             File.WriteAllText(probe, "int main(void){return 0;}\n");
             int rc = RunTool(zig, "cc -target x86_64-windows-gnu -o " + Q(Path.Combine(work, "probe.exe")) + " " + Q(probe),
                 work, env, l => { lock (first) { first.AppendLine(l); } }, cancelled);
+            if (cancelled()) throw new BuildError(26, T("Cancelado."));
             if (rc != 0) throw new BuildError(23, T("O compilador não iniciou.") + "\n" + Tail(first.ToString(), 6));
         }
 
@@ -227,6 +229,7 @@ static class Builder {
         link.Append(" -Wl,--stack,67108864"); // 64 MB stack
         var lk = new StringBuilder();
         int lnk = RunTool(zig, link.ToString(), objDir, env, l => { lock (lk) { lk.AppendLine(l); } }, cancelled);
+        if (cancelled()) throw new BuildError(26, T("Cancelado."));
         if (lnk != 0 || !File.Exists(outExe))
             throw new BuildError(23, T("A geração do xenowerk.exe falhou.") + "\n" + Tail(lk.ToString(), 6));
 

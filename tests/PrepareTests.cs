@@ -58,4 +58,24 @@ public class PrepareTests
         Assert.Equal(25, Prepare(inst, "--game \"" + app + "\" --data \"" + data + "\"", out o, out e));
         Assert.Equal(2, Prepare(inst, "--data \"" + Path.Combine(tmp, "empty") + "\"", out o, out e));
     }
+
+    [Fact]
+    public void CancelDuringTheLifterIsACancelNotALiftFailure()
+    {
+        string tmp = Util.Temp(), inst = Install(tmp), data = Path.Combine(tmp, "data"), app = Path.Combine(tmp, "X.app");
+        Directory.CreateDirectory(app);
+        File.WriteAllBytes(Path.Combine(app, "Xenowerk"), Util.MachO());
+        string lifter = Path.Combine(inst, "recomp", "lifter", "lift_t2.py");
+        File.WriteAllText(lifter, "import time\nprint('lifted 1 / 2', flush=True)\ntime.sleep(20)\n");
+        bool lifting = false;
+        var t = DateTime.Now;
+        BuildError err = Assert.Throws<BuildError>(() => Builder.Build(inst, data, app, (f, s) => lifting |= f > 0.30, () => lifting));
+        Assert.Equal(26, err.Code);
+        Assert.True(DateTime.Now - t < TimeSpan.FromSeconds(15));
+        Assert.False(File.Exists(Path.Combine(inst, "xenowerk.build")));
+
+        File.WriteAllText(lifter, "import sys\nprint('lifted 1 / 2', flush=True)\nsys.exit(1)\n");
+        err = Assert.Throws<BuildError>(() => Builder.Build(inst, data, app, (f, s) => { }, () => false));
+        Assert.Equal(22, err.Code);
+    }
 }
