@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using Xunit;
 
-// launcher.exe --prepare rodando como processo, com os stand-ins de stubs/ instalados ao lado
+// launcher.exe --prepare rodando como processo, e Builder.Build chamado direto, com os stand-ins
+// de stubs/ instalados ao lado
 public class PrepareTests
 {
     static string Install(string tmp)
