@@ -863,6 +863,9 @@ class Launcher : Form
             // This strips the 8-character "Payload/" prefix and the trailing slash. For example,
             // "Payload/Xenowerk.app/" (21 chars) gives Substring(8, 12), which is "Xenowerk.app".
             string outDir = Path.GetFullPath(Path.Combine(root, app.Substring(8, app.Length - 9)));
+            // nunca sai de root (um nome como "..\X.app" apontaria para uma pasta de fora)
+            if (!outDir.StartsWith(Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                throw new BuildError(3, T("Este arquivo não parece um IPA válido (não há Payload/*.app com Info.plist)."));
             // The old copy is removed first, so files missing from the new IPA cannot survive
             // beside it.
             if (Directory.Exists(outDir)) Directory.Delete(outDir, true);

@@ -18,7 +18,8 @@ public class PrepareTests
 
     static int Prepare(string inst, string args, out string stdout, out string stderr)
     {
-        return Util.Run("mono", "\"" + Path.Combine(inst, "launcher.exe") + "\" --prepare " + args, out stdout, out stderr);
+        // MONO_IOMAP=all, como no README: a barra invertida separa pastas, como no Windows
+        return Util.Run("env", "MONO_IOMAP=all mono \"" + Path.Combine(inst, "launcher.exe") + "\" --prepare " + args, out stdout, out stderr);
     }
 
     [Fact]
@@ -54,6 +55,12 @@ public class PrepareTests
         Assert.Contains("Mach-O", e);
         Assert.False(Directory.Exists(Path.Combine(data, "game")));
         Assert.False(File.Exists(Path.Combine(inst, "xenowerk.exe")));
+
+        // um .app chamado "..\keep.app" apontaria para data\keep.app, fora de game: recusado, nada apagado
+        string ipa = Path.Combine(tmp, "up.ipa"), kept = Util.Write(Path.Combine(data, "keep.app", "mine.txt"), "kept");
+        Util.Zip(ipa, "Payload/..\\keep.app/Info.plist", "<plist/>", "Payload/..\\keep.app/Xenowerk", Util.MachO());
+        Assert.Equal(3, Prepare(inst, "--game \"" + ipa + "\" --data \"" + data + "\"", out o, out e));
+        Assert.True(File.Exists(kept));
 
         Directory.Delete(Path.Combine(inst, "recomp"), true);
         Assert.Equal(25, Prepare(inst, "--game \"" + app + "\" --data \"" + data + "\"", out o, out e));
