@@ -990,11 +990,13 @@ class Launcher : Form
             Button bc = new Button { Text = T("Cancelar"), Location = new Point(316, 98), Width = 92 };
             bc.Click += delegate { cancel = true; bc.Enabled = false; lb.Text = T("Cancelando..."); };
             f.Controls.AddRange(new Control[] { lb, pb, bc });
-            long lastTick = 0;
+            // relógio próprio: Environment.TickCount fica negativo após ~25 dias ligado
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            long lastTick = -100;
             Builder.Progress pr = delegate(double x, string t)
             {
                 // espaça os updates da UI (>=100ms entre eles); o valor final sempre passa
-                long now = Environment.TickCount;
+                long now = clock.ElapsedMilliseconds;
                 // Updates less than 100 ms after the last one are dropped. Any value of 1.0 or
                 // above always passes, so the bar can finish.
                 if (x < 1.0 && now - System.Threading.Interlocked.Read(ref lastTick) < 100) return;
