@@ -323,13 +323,13 @@ class Launcher : Form
                 Match tag = new Regex("\"tag_name\"\\s*:\\s*\"([^\"]+)\"").Match(json);
                 Match url = new Regex("\"html_url\"\\s*:\\s*\"([^\"]+)\"").Match(json);
                 if (!tag.Success || !url.Success) return;
-                Version cur, tagv;
+                Version tagv, cur;
                 // An update is offered only when the release tag, with a leading v or V dropped,
                 // parses as a Version greater than AppVersion. For example, "v0.4" becomes 0.4,
                 // which is greater than 0.3. A single-part tag such as "v1" fails TryParse, so
                 // nothing is shown.
-                if (!(Version.TryParse(tag.Groups[1].Value.TrimStart('v', 'V'), out cur)
-                    && Version.TryParse(AppVersion, out tagv) && cur > tagv)) return;
+                if (!(Version.TryParse(tag.Groups[1].Value.TrimStart('v', 'V'), out tagv)
+                    && Version.TryParse(AppVersion, out cur) && tagv > cur)) return;
                 string link = url.Groups[1].Value;
                 if (!link.StartsWith("https://github.com/", StringComparison.Ordinal)) return;
                 // The raw tag, with any leading v kept, is compared, because ShowUpdate stores
