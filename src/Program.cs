@@ -524,8 +524,8 @@ class Launcher : Form
                 // The second key is stored under the action id with "2" appended, such as
                 // bind_FIRE2.
                 SetKey(tx, Get("bind_" + ActId[i] + (k == 1 ? "2" : ""), ActKey[i, k]));
-                tx.Enter += delegate { ((TextBox)tx).BackColor = Color.LightYellow; };
-                tx.Leave += delegate { ((TextBox)tx).BackColor = SystemColors.Window; };
+                tx.Enter += delegate { tx.BackColor = Color.LightYellow; };
+                tx.Leave += delegate { tx.BackColor = SystemColors.Window; };
                 // Marking every key as an input key lets Tab and the arrows reach KeyDown instead
                 // of moving focus.
                 tx.PreviewKeyDown += delegate(object s, PreviewKeyDownEventArgs e) { e.IsInputKey = true; };
