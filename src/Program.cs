@@ -91,7 +91,7 @@ class Launcher : Form
     Label lbApp;
     ComboBox cbRes, cbAspect, cbScale, cbFilter;
     NumericUpDown nudW, nudH;
-    TrackBar tb, tbDead;
+    TrackBar tbPct, tbDead;
     Label lbPct, lbDead, lbInfo;
     CheckBox ckVsync, ckProf;
     ComboBox cbFps, cbLang, cbGLang;
@@ -650,12 +650,12 @@ class Launcher : Form
             Value = Math.Max(240, Math.Min(16384, GetInt("winh", 720))) };
         gr.Controls.Add(nudW); gr.Controls.Add(L("x", 225, 60)); gr.Controls.Add(nudH);
         gr.Controls.Add(L(T("Tamanho da janela:"), 12, 96));
-        tb = new TrackBar { Location = new Point(146, 88), Width = 130, Minimum = 30, Maximum = 100, TickFrequency = 10,
+        tbPct = new TrackBar { Location = new Point(146, 88), Width = 130, Minimum = 30, Maximum = 100, TickFrequency = 10,
             Value = Math.Max(30, Math.Min(100, GetInt("winpct", 70))) };
         lbPct = new Label { Location = new Point(282, 96), AutoSize = true };
-        tb.ValueChanged += delegate { lbPct.Text = tb.Value + T("% da tela"); };
-        lbPct.Text = tb.Value + T("% da tela");
-        gr.Controls.Add(tb); gr.Controls.Add(lbPct);
+        tbPct.ValueChanged += delegate { lbPct.Text = tbPct.Value + T("% da tela"); };
+        lbPct.Text = tbPct.Value + T("% da tela");
+        gr.Controls.Add(tbPct); gr.Controls.Add(lbPct);
 
         GroupBox gs = new GroupBox { Text = T("Renderização"), Bounds = new Rectangle(8, 150, 396, 134) };
         t.Controls.Add(gs);
@@ -707,7 +707,7 @@ class Launcher : Form
     {
         bool custom = cbRes.SelectedIndex == ResNames.Length - 1, auto = cbRes.SelectedIndex == 0;
         nudW.Enabled = nudH.Enabled = custom;
-        tb.Enabled = auto;
+        tbPct.Enabled = auto;
         int rw = Aspects[cbAspect.SelectedIndex].W, sc = cbScale.SelectedIndex + 1;
         // The internal size is the aspect width and 576 rows, times the scale. For example, 16:9
         // at 2x is 2048 x 1152 px.
@@ -721,7 +721,7 @@ class Launcher : Form
             "profile=" + CurProfile(),
             "showname=" + (ckShowName.Checked ? 1 : 0),
             "scale=" + (cbScale.SelectedIndex + 1),
-            "winpct=" + tb.Value,
+            "winpct=" + tbPct.Value,
             "aspect=" + cbAspect.SelectedIndex,
             "winres=" + cbRes.SelectedIndex,
             "winw=" + (int)nudW.Value,
@@ -1078,7 +1078,7 @@ class Launcher : Form
         int ri = cbRes.SelectedIndex;
         // Index 0 (automatic) sends only a screen percentage. The last index (custom) sends the
         // spin-box values. Any other index takes the fixed size from ResSizes.
-        if (ri == 0) env["XW_WINPCT"] = tb.Value.ToString();
+        if (ri == 0) env["XW_WINPCT"] = tbPct.Value.ToString();
         else if (ri == ResNames.Length - 1) { env["XW_WINW"] = ((int)nudW.Value).ToString(); env["XW_WINH"] = ((int)nudH.Value).ToString(); }
         else { env["XW_WINW"] = ResSizes[ri, 0].ToString(); env["XW_WINH"] = ResSizes[ri, 1].ToString(); }
         if (!ckAudio.Checked) env["XW_NOAUDIO"] = "1";

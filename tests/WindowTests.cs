@@ -155,7 +155,7 @@ public class WindowTests
         {
             Label info = w.Get<Label>("lbInfo");
             Assert.True(w.Get<NumericUpDown>("nudW").Enabled);
-            Assert.False(w.Get<TrackBar>("tb").Enabled);
+            Assert.False(w.Get<TrackBar>("tbPct").Enabled);
             w.Get<ComboBox>("cbAspect").SelectedIndex = 0;
             w.Get<ComboBox>("cbScale").SelectedIndex = 1;
             Assert.EndsWith("2048 x 1152 px", info.Text);
@@ -164,7 +164,7 @@ public class WindowTests
             Assert.EndsWith("3072 x 2304 px", info.Text);
             w.Get<ComboBox>("cbRes").SelectedIndex = 0;
             Assert.False(w.Get<NumericUpDown>("nudW").Enabled);
-            Assert.True(w.Get<TrackBar>("tb").Enabled);
+            Assert.True(w.Get<TrackBar>("tbPct").Enabled);
         }
     }
 
