@@ -991,7 +991,7 @@ class Launcher : Form
             bc.Click += delegate { cancel = true; bc.Enabled = false; lb.Text = T("Cancelando..."); };
             f.Controls.AddRange(new Control[] { lb, pb, bc });
             // relógio próprio: Environment.TickCount fica negativo após ~25 dias ligado
-            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            Stopwatch clock = Stopwatch.StartNew();
             long lastTick = -100;
             Builder.Progress pr = delegate(double x, string t)
             {
